@@ -1,0 +1,9 @@
+namespace UltraNightmare.JsonStructures
+{
+    /// <summary>
+    /// Has no fields, so nothing is mapped into it.
+    /// </summary>
+    public class ModWhitelistDate
+    {
+    }
+}
