@@ -1,5 +1,4 @@
 using BepInEx.Logging;
-using GameConsole.Pages;
 
 namespace UltraNightmare
 {

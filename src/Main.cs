@@ -1,12 +1,7 @@
 using BepInEx;
 using BepInEx.Bootstrap;
 using HarmonyLib;
-using LeastSquares.Overtime;
-using LeastSquares.Overtime.Pages;
-using LIV.SDK.Unity;
-using PathGenerator.PathGenerator;
 using Steamworks;
-using Steamworks.Data;
 using System;
 using System.IO;
 using System.Linq;
@@ -17,15 +12,11 @@ using System.Runtime.Remoting;
 using System.Security.Cryptography;
 using TMPro;
 using UKEnemyIdentifier;
-using UKEnemyIdentifier.Components;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using static PathGenerator.PathGenerator.Data;
-using static PathGenerator.PathGenerator.Pathfinding;
 using UltraNightmare.JsonStructures;
 using Newtonsoft.Json;
-using UnityEngine.Networking;
 using UltraNightmare.UIComponents;
 
 namespace UltraNightmare

@@ -1,12 +1,9 @@
-using PathGenerator.PathGenerator;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using static PathGenerator.PathGenerator.Pathfinding;
 using UnityEngine.UI;
 using TMPro;
 using UltraNightmare.UIComponents;
-using LeastSquares.Overtime.Pages;
 using BepInEx;
 using BepInEx.Bootstrap;
 
