@@ -2,7 +2,7 @@ using Xunit;
 
 public class RunTests
 {
-    static string BeginRun(Play play, params string[] settings)
+    public static string BeginRun(Play play, params string[] settings)
     {
         play.Do("click ULTRA-NIGHTMARE");
         foreach (var setting in settings) play.Do("set " + setting);
