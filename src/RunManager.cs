@@ -273,6 +273,7 @@ namespace UltraNightmare
                             level = (short)runSettingsData.levelId;
                             enemyRadianceLevel = runSettingsData.radianceTier;
                             saveType = runSettingsData.SaveType;
+                            requirePRank = runSettingsData.RequirePRanks;
                             // Restores the player's slot before the early return, as the last line
                             // does on the other paths.
                             GameProgressSaver.currentSlot = RunManager.previousSave;
@@ -320,13 +321,13 @@ namespace UltraNightmare
         public static void SaveRun()
         {
             var runSettingsData = new RunSettingsData();
-            // NO_SAVE stores the current level number. PER_ACT stores 16 or 26 only at
-            // Intermission1 or Intermission2. In every other case levelId stays 0.
+            // NO_SAVE stores the current level number. PER_ACT and PER_LAYER store 16 or 26 at
+            // Intermission1 or Intermission2, the next act's first level.
             if (RunManager.saveType == SaveTypeEnum.NO_SAVE)
             {
                 runSettingsData.levelId = SceneHelper.CurrentLevelNumber;
             }
-            else if (RunManager.saveType == SaveTypeEnum.PER_ACT)
+            else
             {
                 if (SceneHelper.CurrentScene == "Intermission1")
                 {

@@ -47,7 +47,9 @@ public class MainMenuTests
         Assert.Contains("difficulty=4", play.After("click BEGIN RUN"));
         Assert.Contains("scene Level 0-1", play.After("finish 10 100 S"));
         play.Do("load Level 3-2");
-        Assert.Contains("THE TORMENT CONTINUES.", play.After("finish 10 100 P"));
+        string actEnd = play.After("finish 10 100 P");
+        Assert.Contains("THE TORMENT CONTINUES.", actEnd);
+        Assert.DoesNotContain("SAVE RUN & EXIT", actEnd);
     }
 
     [Theory]
