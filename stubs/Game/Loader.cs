@@ -28,8 +28,6 @@ namespace BepInEx
     public class PluginInfo
     {
         public BepInPlugin Metadata { get; set; }
-        public BaseUnityPlugin Instance { get; set; }
-        public string Location { get; set; }
         public override string ToString() => Metadata.Name + " " + Metadata.Version;
     }
 

@@ -33,9 +33,8 @@ static class Launcher
         var plugins = Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "BepInEx", "plugins"), "*.dll").Order()
             .SelectMany(dll => Assembly.LoadFrom(dll).GetTypes()).Where(t => t.GetCustomAttribute<BepInPlugin>() != null).ToList();
         foreach (var type in plugins)
-            Chainloader.PluginInfos[type.GetCustomAttribute<BepInPlugin>().GUID] = new PluginInfo { Metadata = type.GetCustomAttribute<BepInPlugin>(), Location = type.Assembly.Location };
-        foreach (var type in plugins)
-            Chainloader.PluginInfos[type.GetCustomAttribute<BepInPlugin>().GUID].Instance = (BaseUnityPlugin)manager.AddComponent(type);
+            Chainloader.PluginInfos[type.GetCustomAttribute<BepInPlugin>().GUID] = new PluginInfo { Metadata = type.GetCustomAttribute<BepInPlugin>() };
+        foreach (var type in plugins) manager.AddComponent(type);
 
         new GameObject("Bootstrap").AddComponent<Bootstrap>();
         Settle(1);
