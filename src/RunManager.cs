@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -229,6 +230,8 @@ namespace UltraNightmare
             RunManager.requirePRank = runSettingsData.RequirePRanks;
             RunManager.isInRun = true;
             saveUsesWhitelistedMods = runSettingsData.IsUsingWhitelistedMods;
+            MonoSingleton<PrefsManager>.Instance.SetBool("majorAssist", false);
+            MonoSingleton<PrefsManager>.Instance.SetInt("difficulty", RunManager.difficulty);
             SceneHelper.LoadScene(GetMissionName.GetSceneName(RunManager.level));
         }
 
@@ -399,7 +402,7 @@ namespace UltraNightmare
                 {
                     { "steamId", Steamworks.SteamClient.SteamId.ToString() },
                     { "difficulty", MonoSingleton<PrefsManager>.Instance.GetInt("difficulty", 0).ToString() },
-                    { "time", RunManager.runTime.ToString("00.000") },
+                    { "time", RunManager.runTime.ToString("00.000", CultureInfo.InvariantCulture) },
                     { "style", RunManager.runStylePoints.ToString() },
                     { "radiance", RunManager.enemyRadianceLevel.ToString() },
                     { "saveType", RunManager.saveType.ToString() },
@@ -432,9 +435,9 @@ namespace UltraNightmare
             {
                 var formData = new FormUrlEncodedContent(new Dictionary<string, string>
                 {
-                    { "X", RunManager.currentGroundPosition.x.ToString("F3") },
-                    { "Y", RunManager.currentGroundPosition.y.ToString("F3") },
-                    { "Z", RunManager.currentGroundPosition.z.ToString("F3") },
+                    { "X", RunManager.currentGroundPosition.x.ToString("F3", CultureInfo.InvariantCulture) },
+                    { "Y", RunManager.currentGroundPosition.y.ToString("F3", CultureInfo.InvariantCulture) },
+                    { "Z", RunManager.currentGroundPosition.z.ToString("F3", CultureInfo.InvariantCulture) },
                     { "steamId", Steamworks.SteamClient.SteamId.ToString() },
                     { "levelId", SceneHelper.CurrentScene },
                     { "deathDate", DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString() },

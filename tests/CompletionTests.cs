@@ -14,7 +14,7 @@ public class CompletionTests
     [Fact]
     public void Completing_a_run_shows_and_posts_its_totals_and_quitting_leaves_no_run()
     {
-        using var play = new Play();
+        using var play = new Play { Locale = "de_DE.UTF-8" };
         play.Start();
         string outside = play.After("load EarlyAccessEnd");
         Assert.Contains("text Text: THE END", outside);

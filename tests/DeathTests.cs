@@ -12,7 +12,7 @@ public class DeathTests
     [Fact]
     public void Death_in_a_run_wipes_its_save_reports_it_and_ends_the_torment()
     {
-        using var play = new Play();
+        using var play = new Play { Locale = "de_DE.UTF-8" };
         play.Start();
         BeginRun(play);
         play.Do("move 1.23456 0 -2");

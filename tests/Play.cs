@@ -17,6 +17,8 @@ public sealed class Play : IDisposable
     readonly Process server;
     Process? launcher;
     BlockingCollection<string> output = new();
+    /// <summary>The launcher's system locale, e.g. de_DE.UTF-8; else the test's own.</summary>
+    public string? Locale;
 
     public Play(bool whitelisted = true)
     {
@@ -92,6 +94,7 @@ public sealed class Play : IDisposable
         foreach (var arg in args) start.ArgumentList.Add(arg);
         start.Environment["UN_GAME_DIR"] = Path.Combine(GameDir, "game");
         start.Environment["UN_STEAM_ID"] = steamId;
+        if (Locale != null) start.Environment["LC_ALL"] = Locale;
         start.Environment["http_proxy"] = $"http://127.0.0.1:{port}";
         foreach (var name in new[] { "no_proxy", "NO_PROXY", "HTTP_PROXY" }) start.Environment.Remove(name);
         var process = Process.Start(start)!;

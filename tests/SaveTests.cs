@@ -44,12 +44,16 @@ public class SaveTests
         Assert.Contains("\"levelId\":16,\"difficulty\":3,\"radianceTier\":1", save);
         Assert.Contains("\"RequirePRanks\":true,\"IsUsingWhitelistedMods\":true", save);
         play.Quit();
+        string prefs = Path.Combine(play.GameDir, "game/prefs.txt");
+        File.WriteAllText(prefs, File.ReadAllText(prefs).Replace("difficulty=3", "difficulty=1").Replace("majorAssist=False", "majorAssist=True"));
         play.Start();
         string panel = play.After("click ULTRA-NIGHTMARE");
         Assert.Contains("text RunInfo: MISSION 4-1 | <color=orange>HARD</color> | <color=", panel);
         Assert.Contains(saveType + "</color> | RADIANCE TIER 1 | <color=yellow>P</color>-RANKS REQUIRED", panel);
         Assert.Contains("Applying run to Level 4-1", play.Do("click CONTINUE RUN"));
-        Assert.Contains("scene Level 4-1, save slot 9999", play.Do("show"));
+        string level = play.Do("show");
+        Assert.Contains("scene Level 4-1, save slot 9999", level);
+        Assert.Contains("difficulty=3, majorAssist=False", level);
         Assert.Contains("enemy Grunt: radiant, tier 1", play.After("wait 0.3"));
     }
 

@@ -21,7 +21,6 @@ static class Launcher
 
     static void Main()
     {
-        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         string game = Environment.GetEnvironmentVariable("UN_GAME_DIR") ?? Path.Combine(AppContext.BaseDirectory, "game");
         Directory.CreateDirectory(game);
         Application.persistentDataPath = Paths.GameRootPath = game;
@@ -95,7 +94,7 @@ static class Launcher
                 break;
             case "move":
                 var player = Find<NewMovement>(p => true);
-                player.transform.position = new Vector3(float.Parse(words[1]), float.Parse(words[2]), float.Parse(words[3]));
+                player.transform.position = new Vector3(Number(words[1]), Number(words[2]), Number(words[3]));
                 player.onGround = words.Length < 5 || words[4] != "air";
                 break;
             case "hurt":
@@ -106,7 +105,7 @@ static class Launcher
                 break;
             case "finish":
                 var stats = Find<StatsManager>(s => true);
-                stats.seconds = float.Parse(words[1]);
+                stats.seconds = Number(words[1]);
                 stats.stylePoints = int.Parse(words[2]);
                 stats.rank = words[3];
                 stats.EndLevel();
@@ -115,13 +114,16 @@ static class Launcher
                 SceneHelper.LoadScene(rest);
                 break;
             case "wait":
-                return (int)Math.Round(float.Parse(rest) / EngineLoop.Step);
+                return (int)Math.Round(Number(rest) / EngineLoop.Step);
             default:
                 Console.WriteLine("Commands: show, click, set, hover, key, move, hurt, spawn, finish, load, wait, quit");
                 break;
         }
         return 1;
     }
+
+    // The game runs in the system's culture; commands write numbers with a dot.
+    static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);
 
     static IEnumerable<GameObject> Active() => SceneManager.All.SelectMany(r => r.Tree()).Where(g => g.activeInHierarchy);
 
@@ -138,7 +140,7 @@ static class Launcher
         var dropdown = target.GetComponentInChildren<TMP_Dropdown>();
         var slider = target.GetComponentInChildren<Slider>();
         if (dropdown != null) dropdown.value = int.TryParse(value, out int index) ? index : dropdown.options.FindIndex(o => o.Equals(value, StringComparison.OrdinalIgnoreCase));
-        else if (slider != null) slider.value = float.Parse(value);
+        else if (slider != null) slider.value = Number(value);
         else target.GetComponentInChildren<Toggle>().isOn = bool.Parse(value);
     }
 
