@@ -41,14 +41,14 @@ namespace UltraNightmare
                 NonWhitelistedModsPanel = GameObject.Instantiate(AssetLoader.UNNonWhitelistedModsPanel, CommonFunctions.GetInactiveRootObject("Canvas").transform);
                 UltraNightmareNonWhitelistedModsPanel.Init(ref NonWhitelistedModsPanel);
             }
-            GameObject MainMenu = CommonFunctions.GetGameObjectChild(CommonFunctions.GetGameObjectChild(CommonFunctions.GetGameObjectChild(CommonFunctions.GetInactiveRootObject("Canvas"), "Main Menu (1)"), "LeftSide"), "Continue");
+            GameObject continueButton = CommonFunctions.GetGameObjectChild(CommonFunctions.GetGameObjectChild(CommonFunctions.GetGameObjectChild(CommonFunctions.GetInactiveRootObject("Canvas"), "Main Menu (1)"), "LeftSide"), "Continue");
             // A clone of the game's Continue button, raised 80 units within the same parent. It is
             // recreated on each menu load.
-            GameObject myMainMenu = GameObject.Instantiate(MainMenu, MainMenu.transform.parent);
-            myMainMenu.transform.localPosition += new Vector3(0, 80f, 0);
+            GameObject ultraNightmareButton = GameObject.Instantiate(continueButton, continueButton.transform.parent);
+            ultraNightmareButton.transform.localPosition += new Vector3(0, 80f, 0);
             // A fresh event so the clone does not also fire Continue's listeners.
-            myMainMenu.GetComponent<Button>().onClick = new Button.ButtonClickedEvent();
-            myMainMenu.GetComponent<Button>().onClick.AddListener(delegate {
+            ultraNightmareButton.GetComponent<Button>().onClick = new Button.ButtonClickedEvent();
+            ultraNightmareButton.GetComponent<Button>().onClick.AddListener(delegate {
                 // hasRunInProgress is read at click time, not when the button is built.
                 if (RunManager.hasRunInProgress)
                 {
@@ -59,10 +59,10 @@ namespace UltraNightmare
                     MainPanel.SetActive(true);
                 }
             });
-            CommonFunctions.GetGameObjectChild(myMainMenu, "Text").GetComponent<TextMeshProUGUI>().text = "ULTRA-NIGHTMARE";
-            myMainMenu.SetActive(true);
+            CommonFunctions.GetGameObjectChild(ultraNightmareButton, "Text").GetComponent<TextMeshProUGUI>().text = "ULTRA-NIGHTMARE";
+            ultraNightmareButton.SetActive(true);
             Logging.Message("Validating current modlist...");
-            Dictionary<string, string> pluginChecksums = new Dictionary<string, string>();
+            Dictionary<string, string> pluginNames = new Dictionary<string, string>();
             // Every loaded plugin except this one is sent. PluginInfos keys are unique, so Add
             // cannot hit a duplicate.
             foreach(KeyValuePair<string, PluginInfo> kvp in Chainloader.PluginInfos)
@@ -70,11 +70,11 @@ namespace UltraNightmare
                 if (kvp.Key != Main.pluginId)
                 {
                     // Takes the first space-separated token of PluginInfo.ToString() as the value.
-                    string checksum = kvp.Value.ToString().Split(' ')[0];
-                    pluginChecksums.Add(kvp.Key, checksum);
+                    string pluginName = kvp.Value.ToString().Split(' ')[0];
+                    pluginNames.Add(kvp.Key, pluginName);
                 }
             }
-            await RunManager.CheckModWhitelist(pluginChecksums);
+            await RunManager.CheckModWhitelist(pluginNames);
         }
     }
 }

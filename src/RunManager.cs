@@ -119,7 +119,7 @@ namespace UltraNightmare
 
 
                 var httpResponse = await Client.GetStringAsync(baseDomain + modWhitelist);
-                var whitelistedModNames = JsonConvert.DeserializeObject<List<ModWhitelist>>(httpResponse)
+                var whitelistedModIds = JsonConvert.DeserializeObject<List<ModWhitelist>>(httpResponse)
                     .Select(mod => mod.modId)
                     .ToList();
 
@@ -128,7 +128,7 @@ namespace UltraNightmare
                 foreach (var item in currentMods)
                 {
 
-                    if (!whitelistedModNames.Contains(item.Key))
+                    if (!whitelistedModIds.Contains(item.Key))
                     {
                         Logging.Warn(item.Value + " not in whitelist");
                         bannedMods.Add(item.Value);
@@ -364,9 +364,9 @@ namespace UltraNightmare
         }
 
         public static async Task<List<DeathData>> GetDeaths(){
-            var respo = await RunManager.FetchDeathsFromServer();
-            Console.WriteLine(respo);
-            return JsonConvert.DeserializeObject<List<DeathData>>(respo);
+            var deathsJson = await RunManager.FetchDeathsFromServer();
+            Console.WriteLine(deathsJson);
+            return JsonConvert.DeserializeObject<List<DeathData>>(deathsJson);
         }
 
 

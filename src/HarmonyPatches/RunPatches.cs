@@ -38,7 +38,7 @@ namespace UltraNightmare.HarmonyPatches
     public class RemoveCheatFlagInRun
     {
         [HarmonyPostfix]
-        public static void disableCheatFlagInBingo(CheatsManager __instance)
+        public static void disableCheatFlagInRun(CheatsManager __instance)
         {
             if (RunManager.isInRun)
             {
@@ -158,7 +158,7 @@ namespace UltraNightmare.HarmonyPatches
         /// During a run, turns the keep-enabled cheat pref off and skips CheatsController.Start.
         /// </summary>
         [HarmonyPrefix]
-        public static bool forceDisableKeepEnabeldCheat()
+        public static bool forceDisableKeepEnabledCheat()
         {
             if (RunManager.isInRun)
             {

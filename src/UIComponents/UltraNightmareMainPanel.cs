@@ -17,7 +17,7 @@ namespace UltraNightmare.UIComponents
         public static GameObject flaggedModsButton;
         public static GameObject hallOfFameButton;
         public static GameObject saveType;
-        public static GameObject requirePank;
+        public static GameObject requirePRank;
 
         public static TMP_Dropdown Difficulty;
         public static TMP_Dropdown SaveType;
