@@ -177,7 +177,7 @@ namespace UltraNightmare
                 }
                 else if (responseJson.maxRadiance >= 0)
                 {
-                    unlockedMaxRadiance = Math.Min((responseJson.maxRadiance) + 1, (10));
+                    unlockedMaxRadiance = Math.Min(responseJson.maxRadiance + 1, 10);
                 }
                 else
                 {
@@ -342,7 +342,7 @@ namespace UltraNightmare
                 }
             }
 
-            runSettingsData.difficulty = (int)RunManager.difficulty;
+            runSettingsData.difficulty = RunManager.difficulty;
             runSettingsData.radianceTier = RunManager.enemyRadianceLevel;
             runSettingsData.SaveType = RunManager.saveType;
             runSettingsData.RequirePRanks = RunManager.requirePRank;
@@ -410,7 +410,6 @@ namespace UltraNightmare
                     { "usedWhitelistedMods", (RunManager.saveUsesWhitelistedMods && RunManager.isUsingWhitelistedMods).ToString() },
                     { "completionDate", DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString() }
                 });
-                var epochTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
                 await RunManager.Client.PostAsync(uri, formData);
                 return "ok";
@@ -445,8 +444,6 @@ namespace UltraNightmare
                     { "radiance", RunManager.enemyRadianceLevel.ToString() },
                     { "killedBy", RunManager.lastHitBy }
                 });
-
-                var epochTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
                 await RunManager.Client.PostAsync(uri, formData);
                 return "ok";

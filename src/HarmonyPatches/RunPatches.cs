@@ -118,7 +118,7 @@ namespace UltraNightmare.HarmonyPatches
         public static bool SetSaveOnStartPatch()
         {
             //Set slot to 0 if we are on the ultranightmare save
-            if (GameProgressSaver.currentSlot == 9999) {
+            if (GameProgressSaver.currentSlot == RunManager.ULTRANIGHTMARE_SAVE_ID) {
                 GameProgressSaver.SetSlot(0);
             }
             return true;

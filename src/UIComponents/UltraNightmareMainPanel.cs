@@ -46,7 +46,7 @@ namespace UltraNightmare.UIComponents
 
             Difficulty = CommonFunctions.GetGameObjectChild(CommonFunctions.GetGameObjectChild(panel, "Difficulty"), "Value").GetComponent<TMP_Dropdown>();
             Difficulty.transform.parent.gameObject.AddComponent<Descriptor>();
-            Difficulty.transform.parent.gameObject.gameObject.GetComponent<Descriptor>().descriptorText = "Game difficulty.";
+            Difficulty.transform.parent.gameObject.GetComponent<Descriptor>().descriptorText = "Game difficulty.";
             // The dropdown index is used directly as the difficulty and as SaveTypeEnum, so the
             // option order must match those values.
             Difficulty.onValueChanged.AddListener((x) => { RunManager.difficulty = (short)Difficulty.value; });
